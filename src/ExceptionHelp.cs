@@ -46,7 +46,7 @@ namespace DRAVEVIO.Robotics.Dcl.Internal
         /// </summary>
         internal static void ReThrowException(object source, string method, GeneralException e)
         {
-            throw new GeneralException(e.HResult, method, SourceName(source), e.Message, e);
+            GenerateException(source, method, e);
         }
 
         /// <summary>

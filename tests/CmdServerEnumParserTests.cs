@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using DRAVEVIO.Robotics.Dcl.Internal;
 using Xunit;
 
-namespace DRAVEVIO.Robotics.Dcl.Tests
+namespace DRAVEVIO.Robotics.Dcl.Internal.Tests
 {
     public class CmdServerEnumParserTests
     {
