@@ -102,10 +102,6 @@ namespace DRAVEVIO.Robotics.Dcl.Internal
             
             lock (_lockObj)
             {
-                // The count is raised for every call, including calls that reuse the existing
-                // instance, so each returned reference needs its own Dispose.
-                _noOfInstances++;
-
                 if (_wr_cmdServer == null)
                 {
                     // Construction runs inside the lock, so two first callers cannot both open a
@@ -128,6 +124,11 @@ namespace DRAVEVIO.Robotics.Dcl.Internal
                         _wr_cmdServer = new WeakReference(c);
                     }
                 }
+
+                // The count is raised for every call that returns an instance, including calls that
+                // reuse the existing one, so each returned reference needs its own Dispose; a failed
+                // construction throws before it and holds no count.
+                _noOfInstances++;
             }
             return c;
         }
@@ -171,12 +172,15 @@ namespace DRAVEVIO.Robotics.Dcl.Internal
                 else
                 {
                     DclConsole.WriteLine("[Dcl.CmdServer] AdtConnect FAILED (error code: {0:X})",hRes);
+                    // Never handed out nor counted, so its finaliser must not release the shared count
+                    GC.SuppressFinalize(this);
                 }
             }
             catch(Exception e)
             {
                 // An exception here leaves hRes at 0, so the return-code check below does not run
                 // for it.
+                GC.SuppressFinalize(this);
                 ExceptionHelp.GenerateException("CmdServer.cs","CmdServer",e);
             }
             // This is checked outside the try so a failed connect raises an error even though the

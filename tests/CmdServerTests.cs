@@ -27,9 +27,17 @@ namespace DRAVEVIO.Robotics.Dcl.Internal.Tests
             Assert.Equal((int)ReturnCodeRobAPI.ErrorAddNotValid, e.HResult);
             Assert.Contains("controller address '' is not valid", e.Message);
 
-            // The half-made instance returns the shared count through DclBase's finaliser.
+            // The failed creation holds no count, and its half-made instance's finaliser leaves the
+            // shared one alone: one Dispose per creation disconnects.
+            DclBase.ControllerUrl = "localhost";
+            CmdServer live = CmdServer.CreateCmdServer();
             GC.Collect();
             GC.WaitForPendingFinalizers();
+            Assert.Same(live, CmdServer.CreateCmdServer());
+            ((IDisposable)live).Dispose();
+            ((IDisposable)live).Dispose();
+            string result;
+            Assert.Throws<GeneralException>(() => live.Get("robot/io", "NeverSet", "", out result));
         }
 
         [Fact]
