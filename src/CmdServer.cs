@@ -198,7 +198,7 @@ namespace DRAVEVIO.Robotics.Dcl.Internal
             string sError = string.Format("RobAPI return code: {0}", hRes.ToString());
             try
             {
-                IntPtr result = new IntPtr(0);
+                IntPtr result = IntPtr.Zero;
                 // The message pointer is read and freed only when the native call succeeds;
                 // otherwise the fallback text with the numeric code is kept.
                 if(GetLastErrorInfo(client, ref result)>=0)
@@ -220,7 +220,7 @@ namespace DRAVEVIO.Robotics.Dcl.Internal
             string sError = string.Format("RobAPI return code: {0}", hRes.ToString());
             try
             {
-                IntPtr result = new IntPtr(0);
+                IntPtr result = IntPtr.Zero;
                 // Unlike GetLastError this takes no client handle, so it can be used when the
                 // connection failed and no handle exists.
                 if(GetLastErrorInfoGeneral(ref result)>=0)
@@ -355,7 +355,7 @@ namespace DRAVEVIO.Robotics.Dcl.Internal
 
             try
             {   
-                IntPtr result = new IntPtr(0);
+                IntPtr result = IntPtr.Zero;
                 // Empty rather than null when the call succeeds but returns no buffer, so callers
                 // of Get see "" instead of null.
                 refResult = string.Empty;
